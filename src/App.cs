@@ -1,8 +1,6 @@
 using System;
-using System.Collections.Concurrent;
 using System.Diagnostics;
 using System.Linq;
-using System.Text.Json;
 using System.Threading;
 using System.Windows;
 using FenceLite.Interop;
