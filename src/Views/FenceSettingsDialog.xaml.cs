@@ -6,12 +6,12 @@ using FenceLite.Models;
 
 namespace FenceLite.Views
 {
+    /// <summary>
+    /// The dialog edits the box's data in place and redraws after every change, so there is no
+    /// cancel; Close keeps what was set.
+    /// </summary>
     public partial class FenceSettingsDialog : Window
     {
-        /// <summary>
-        /// The dialog edits the box's data in place and redraws after every change, so there is no
-        /// cancel; Close keeps what was set.
-        /// </summary>
         private readonly FenceWindow _fence;
         private readonly FenceData _data;
         /// <summary>
