@@ -118,7 +118,6 @@ namespace FenceLite.Services
         public bool BackupLayout()
         {
             if (State.Fences.Count == 0) return false;
-            SaveNow();
             _storage.WriteBackup(State);
             return true;
         }
